@@ -16,9 +16,10 @@ namespace SimpleCDBurner
 
         /// <summary>
         /// The app-wide worker, shared with MainWindow, which cancels it when the window closes.
-        /// Handlers added in Burn_Button_Click stay attached to it.
+        /// Handlers added in Burn_Button_Click are removed when the run completes.
         /// </summary>
         BackgroundWorker worker = (Application.Current as App).worker;
+        DoWorkEventHandler doWorkHandler;
 
         #endregion Fields
 
@@ -110,6 +111,10 @@ namespace SimpleCDBurner
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            worker.DoWork -= doWorkHandler;
+            worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
+            worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
+
             // MessageBox.Show blocks, so the bar stays full until the message is closed and then
             // resets.
             Write_ProgressBar.Value = 100;
@@ -149,7 +154,8 @@ namespace SimpleCDBurner
                 string mediaName = string.IsNullOrEmpty(VolumeName_TextBox.Text) ? " " : VolumeName_TextBox.Text;
                 // Values are read here on the UI thread and captured, since DoWork cannot read
                 // controls from its thread.
-                worker.DoWork += (obj, f) => worker_DoWork(ref DW, mediaName, ISOPath_FILE, verify, close, eject);
+                doWorkHandler = (obj, f) => worker_DoWork(ref DW, mediaName, ISOPath_FILE, verify, close, eject);
+                worker.DoWork += doWorkHandler;
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
                 worker.RunWorkerAsync(DW);
                 worker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
