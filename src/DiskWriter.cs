@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Security.Permissions;
 using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using IMAPI2;
 using IMAPI2FS;
 using System.ComponentModel;
 using System.Windows;
@@ -54,6 +57,83 @@ namespace SimpleCDBurner
         {
             currentDisk = d;
             Bworker = w;
+        }
+
+        /// <summary>
+        /// Writes an image named mediaName, holding the files and folders in paths, to the disk.
+        /// </summary>
+        public void Burn(string mediaName, List<string> paths, bool verify, bool close, bool eject)
+        {
+            Write(CreateImage(mediaName, paths), verify, close, eject);
+        }
+
+        /// <summary>
+        /// Writes the ISO file to the disk as it is.
+        /// </summary>
+        public void BurnISO(string mediaName, string isoPath, bool verify, bool close, bool eject)
+        {
+            IStream stream;
+            SHCreateStreamOnFile(isoPath, Win32.STGM_READ | Win32.STGM_SHARE_DENY_WRITE, out stream);
+            Write(stream, verify, close, eject);
+        }
+
+        /// <summary>
+        /// Saves an image named mediaName, holding the files and folders in paths, to isoPath. A
+        /// folder path that ends in a separator, like D:\, puts its contents at the image's root.
+        /// </summary>
+        public void CreateISO(string mediaName, List<string> paths, string isoPath)
+        {
+            IStream stream = CreateImage(mediaName, paths);
+            byte[] buffer = new byte[64 * 1024];
+            IntPtr read = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                using (FileStream file = File.Create(isoPath))
+                {
+                    int count;
+                    do
+                    {
+                        stream.Read(buffer, buffer.Length, read);
+                        count = Marshal.ReadInt32(read);
+                        file.Write(buffer, 0, count);
+                    } while (count > 0);
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(read);
+            }
+        }
+
+        private IStream CreateImage(string mediaName, List<string> paths)
+        {
+            MsftFileSystemImage image = new MsftFileSystemImage();
+            image.VolumeName = mediaName;
+            foreach (string path in paths)
+            {
+                if (Directory.Exists(path))
+                    image.Root.AddTree(path, true);
+                else
+                {
+                    IStream file;
+                    SHCreateStreamOnFile(path, Win32.STGM_READ | Win32.STGM_SHARE_DENY_WRITE, out file);
+                    image.Root.AddFile(Path.GetFileName(path), file);
+                }
+            }
+            return image.CreateResultImage().ImageStream;
+        }
+
+        private void Write(IStream stream, bool verify, bool close, bool eject)
+        {
+            MsftDiscFormat2Data dataWriter = new MsftDiscFormat2Data();
+            dataWriter.Recorder = currentDisk.recorder;
+            dataWriter.ForceMediaToBeClosed = close;
+            if (verify)
+                dataWriter.BurnVerificationLevel = IMAPI_BURN_VERIFICATION_LEVEL.IMAPI_BURN_VERIFICATION_FULL;
+            dataWriter.Update += BurnStatus;
+            dataWriter.Write(stream);
+            if (eject)
+                currentDisk.recorder.EjectMedia();
         }
 
 
