@@ -128,7 +128,7 @@ namespace IMAPI2
         {
             Raise(IMAPI_FS_BURN_ACTION.IMAPI_FS_BURN_ACTION_VALIDATING_MEDIA);
             if (!IsCurrentMediaSupported(Recorder) || !MediaPhysicallyBlank)
-                throw new InvalidOperationException("The media is not blank.");
+                throw new InvalidOperationException("There is no blank media in the drive.");
             MemoryStream image = ComStream.ReadAll(data);
             int sectors = (int)((image.Length + 2047) / 2048);
             if (sectors > TotalSectorsOnMedia)
