@@ -143,7 +143,7 @@ namespace IMAPI2
                     Directory.CreateDirectory(OnDisc(dir));
                 for (int i = 0; i < files.Length; i++)
                 {
-                    Raise(IMAPI_FS_BURN_ACTION.IMAPI_FS_BURN_ACTION_WRITING_DATA, sectors, sectors * i / files.Length);
+                    Raise(IMAPI_FS_BURN_ACTION.IMAPI_FS_BURN_ACTION_WRITING_DATA, sectors, (int)((long)sectors * i / files.Length));
                     using (Stream source = reader.OpenFile(files[i], FileMode.Open))
                     using (Stream target = File.Create(OnDisc(files[i])))
                         source.CopyTo(target);
