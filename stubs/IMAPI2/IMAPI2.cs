@@ -84,7 +84,7 @@ namespace IMAPI2
     public class DiscFormat2DataEventArgs
     {
         public IMAPI_FS_BURN_ACTION CurrentAction { get; internal set; }
-        public int StartLba { get; internal set; }
+        public int StartLba { get; }
         public int SectorCount { get; internal set; }
         public int LastWrittenLba { get; internal set; }
     }
