@@ -137,7 +137,7 @@ namespace SimpleCDBurner
             Media media = new Media(disk);
             // The same conditions are tested again below in this order, so the message names the
             // first one that failed.
-            if (disk.support && media.support && media.writeable && file != null && media.size >= file.Length)
+            if (disk != null && disk.support && media.support && media.writeable && file != null && media.size >= file.Length)
             {
                 DiskWriter DW = new DiskWriter(disk, ref worker);
 
@@ -160,7 +160,7 @@ namespace SimpleCDBurner
                 worker.RunWorkerAsync(DW);
                 worker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
             }
-            else if (!disk.support)
+            else if (disk == null || !disk.support)
                 System.Windows.MessageBox.Show("Device not supported.", "Error Message",
                             System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             else if (!media.support)

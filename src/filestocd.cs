@@ -150,11 +150,11 @@ namespace SimpleCDBurner
             // The work gets a copy of the list, so changes to WriteList during the burn do not
             // reach the worker thread.
             foreach (string k in ((App)Application.Current).WriteList) { tmpWL.Add(k); }
-            // SelectedItem is null when no drive was listed, and d.support below then throws.
+            // SelectedItem is null when no drive was listed, which counts as an unsupported device.
             Disk d = (Disk)DiskList_Combobox.SelectedItem;
             Media m = new Media(d);
 
-            if (d.support && m.support && m.writeable &&
+            if (d != null && d.support && m.support && m.writeable &&
                 ((App)Application.Current).WriteList.Count != 0 // Files Selected
                 && m.size >= size )  // Size of Media must be Bigger than Files
             {
@@ -184,7 +184,7 @@ namespace SimpleCDBurner
             { 
                 // The messages follow the order of the checks above, so only the first failing
                 // condition is reported.
-                if(!d.support)
+                if(d == null || !d.support)
                     MessageBox.Show("Device not supported.", "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);
                 else if(!m.support)
                     MessageBox.Show("Media not supported.", "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);

@@ -106,14 +106,14 @@ namespace SimpleCDBurner
 
         private void Burn_Button_Click(object sender, RoutedEventArgs e)
         {
-            // SelectedItem is null when no drive is listed, and d.volumeName then throws.
+            // SelectedItem is null when no drive is listed, which counts as an unsupported device.
             Disk d = (Disk)DiskList_Combobox.SelectedItem;
             List<string> tmpWL = new List<string>();
             // The source list holds only the selected drive's volume name, which CreateISO
             // receives as its path list.
-            tmpWL.Add(d.volumeName);
+            tmpWL.Add(d?.volumeName);
             Media m = new Media(d);
-            if (d.support && m.support && !String.IsNullOrEmpty(ISOPath_FILE))
+            if (d != null && d.support && m.support && !String.IsNullOrEmpty(ISOPath_FILE))
             {
                 DiskWriter DW = new DiskWriter(d, ref worker);
                 worker.WorkerReportsProgress = true;
@@ -133,7 +133,7 @@ namespace SimpleCDBurner
             { 
                 // Only the first failing check is reported, in the same order as the condition
                 // above.
-                if(!d.support)
+                if(d == null || !d.support)
                     MessageBox.Show("Device not supported.", "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);
                 else if(!m.support)
                     MessageBox.Show("Media not supported.", "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);
