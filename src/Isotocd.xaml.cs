@@ -118,8 +118,12 @@ namespace SimpleCDBurner
             // MessageBox.Show blocks, so the bar stays full until the message is closed and then
             // resets.
             Write_ProgressBar.Value = 100;
-            System.Windows.MessageBox.Show("Burning Successfully Completed.", "WinBurner",
-                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+            if (e.Error != null)
+                System.Windows.MessageBox.Show(e.Error.Message, "Error Message",
+                            System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            else
+                System.Windows.MessageBox.Show("Burning Successfully Completed.", "WinBurner",
+                            System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
             Write_ProgressBar.Value = 0;
 
             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>

@@ -125,8 +125,7 @@ namespace SimpleCDBurner
         }
         /// <summary>
         /// Removes the handlers added in Burn_Button_Click, so the next run on the shared worker
-        /// does not fire this page's work and progress twice. The same message is shown whether or
-        /// not the burn threw.
+        /// does not fire this page's work and progress twice. A burn that threw shows its error.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -135,7 +134,10 @@ namespace SimpleCDBurner
             worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
 
             Write_ProgressBar.Value = 100;
-            MessageBox.Show("Burning Successfully Completed.", "WinBurner", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);
+            else
+                MessageBox.Show("Burning Successfully Completed.", "WinBurner", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             Write_ProgressBar.Value = 0;
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 Burn_Button.IsEnabled = true));

@@ -97,7 +97,10 @@ namespace SimpleCDBurner
             worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
 
             Write_ProgressBar.Value = 100;
-            MessageBox.Show("ISO File was created.", "WinBurner", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error Message", MessageBoxButton.OK, MessageBoxImage.Hand);
+            else
+                MessageBox.Show("ISO File was created.", "WinBurner", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             Write_ProgressBar.Value = 0;
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 Burn_Button.IsEnabled = true));
