@@ -134,6 +134,9 @@ namespace SimpleCDBurner
 
         private void Burn_Button_Click(object sender, RoutedEventArgs e)
         {
+            // A run already on the shared worker, from this page or another, ignores the click.
+            if (worker.IsBusy)
+                return;
             // Null when no path was chosen or the file has gone since it was picked.
             FileInfo file = File.Exists(ISOPath_FILE) ? new FileInfo(ISOPath_FILE) : null;
             Disk disk = (Disk)DiskList_Combobox.SelectedItem;

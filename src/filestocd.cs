@@ -145,6 +145,9 @@ namespace SimpleCDBurner
         
         private void Burn_Button_Click(object sender, RoutedEventArgs e)
         {
+            // A run already on the shared worker, from this page or another, ignores the click.
+            if (worker.IsBusy)
+                return;
             // Size is taken before the checks so the "too large" message can compare it with the
             // media size.
             long size = getSize(((App)Application.Current).WriteList);

@@ -109,6 +109,9 @@ namespace SimpleCDBurner
 
         private void Burn_Button_Click(object sender, RoutedEventArgs e)
         {
+            // A run already on the shared worker, from this page or another, ignores the click.
+            if (worker.IsBusy)
+                return;
             // SelectedItem is null when no drive is listed, which counts as an unsupported device.
             Disk d = (Disk)DiskList_Combobox.SelectedItem;
             List<string> tmpWL = new List<string>();

@@ -106,6 +106,9 @@ namespace SimpleCDBurner
 
         private void Burn_Button_Click(object sender, RoutedEventArgs e)
         {
+            // A run already on the shared worker, from this page or another, ignores the click.
+            if (worker.IsBusy)
+                return;
 
             List<string> tmpWL = new List<string>();
             // A copy of the list goes to the worker, so later edits to WriteList do not affect
