@@ -44,7 +44,7 @@ namespace SimpleCDBurner
                 // Only a physically blank disc counts as writable.
                 writeable = dataWriter.MediaPhysicallyBlank;
                 // 2048 bytes per sector, e.g. 360,000 sectors × 2048 = 737,280,000 bytes.
-                size = dataWriter.TotalSectorsOnMedia * 2048;
+                size = (long)dataWriter.TotalSectorsOnMedia * 2048;
                 switch (dataWriter.CurrentPhysicalMediaType)
                 {
                     case IMAPI_MEDIA_PHYSICAL_TYPE.IMAPI_MEDIA_TYPE_CDR:
