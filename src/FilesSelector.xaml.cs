@@ -42,11 +42,10 @@ namespace SimpleCDBurner
 
             foreach (string f in (Application.Current as App).WriteList)
             {
-                // GetAttributes throws if a saved path no longer exists, which stops the window
-                // from opening.
-                if((File.GetAttributes(f) & FileAttributes.Directory) == FileAttributes.Directory)
+                // A saved path that no longer exists is left out of the list.
+                if(Directory.Exists(f))
                     LVCList.Add(new LVContainer { Img = GetIcon(f, true, true), Name = Parse(f), FullPath = f, Size = getdirectorySize(f)});
-                else
+                else if (File.Exists(f))
                 {
                     FileInfo length = new FileInfo(f);
                     
@@ -279,12 +278,12 @@ namespace SimpleCDBurner
             LVCList.Clear();
 
             // Rebuilds the rows from the saved write list so that adds and removes made in this
-            // session are discarded.
+            // session are discarded. A saved path that no longer exists is left out.
             foreach (string f in (Application.Current as App).WriteList)
             {
-                if ((File.GetAttributes(f) & FileAttributes.Directory) == FileAttributes.Directory)
+                if (Directory.Exists(f))
                     LVCList.Add(new LVContainer { Img = GetIcon(f, true, true), Name = Parse(f), FullPath = f, Size = getdirectorySize(f) });
-                else
+                else if (File.Exists(f))
                 {
                     FileInfo length = new FileInfo(f);
 

@@ -94,18 +94,18 @@ namespace SimpleCDBurner
         }
         /// <summary>
         /// Total bytes of the chosen paths, with folders counted by their whole contents. A path
-        /// that no longer exists throws from GetAttributes.
+        /// that no longer exists adds nothing.
         /// </summary>
         long getSize(ObservableCollection<string> wl)
         {
             long size = 0;
             foreach (string s in wl)
             {
-                if ((File.GetAttributes(s) & FileAttributes.Directory) == FileAttributes.Directory)
+                if (Directory.Exists(s))
                 {
                     size += getdirectorySize(s);
                 }
-                else
+                else if (File.Exists(s))
                 {
                     FileInfo fi = new FileInfo(s);
                     size += fi.Length;
