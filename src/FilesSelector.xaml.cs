@@ -226,9 +226,9 @@ namespace SimpleCDBurner
             DirectoryInfo di = new DirectoryInfo(path);
             di.GetFileSystemInfos();
             
-            // Lists every file under every subfolder; an unreadable folder throws here, outside
-            // the per-file try.
-            FileInfo[] ss = di.GetFiles("*", SearchOption.AllDirectories);
+            // Lists the files in this folder; each subfolder is summed in turn below, and one that
+            // cannot be read adds nothing.
+            FileInfo[] ss = di.GetFiles();
             for (int i = 0; i < ss.Length; i++)
             {
                 try
@@ -241,6 +241,16 @@ namespace SimpleCDBurner
                 {
                 }
                 
+            }
+            foreach (DirectoryInfo sub in di.GetDirectories())
+            {
+                try
+                {
+                    result += getdirectorySize(sub.FullName);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
 
             return result;

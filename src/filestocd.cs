@@ -69,7 +69,7 @@ namespace SimpleCDBurner
 
         /// <summary>
         /// Sums the byte lengths of every file under the folder and all its subfolders; a file
-        /// whose length cannot be read adds nothing.
+        /// whose length cannot be read, or a subfolder that cannot be read, adds nothing.
         /// </summary>
         long getdirectorySize(string path)
         {
@@ -78,8 +78,8 @@ namespace SimpleCDBurner
             DirectoryInfo filedata = new DirectoryInfo(path);
             // The result of this call is not used; the next line does the listing.
             filedata.GetFileSystemInfos();
-            //Get all the Files inside this Directory.
-            FileInfo[] filePaths = filedata.GetFiles("*", SearchOption.AllDirectories);
+            //Get all the Files inside this Directory; its subfolders are summed below.
+            FileInfo[] filePaths = filedata.GetFiles();
             for (int i = 0; i < filePaths.Length; i++)
             { 
                 try
@@ -88,6 +88,15 @@ namespace SimpleCDBurner
                         
                 }
                 catch
+                    { }
+            }
+            foreach (DirectoryInfo sub in filedata.GetDirectories())
+            {
+                try
+                {
+                    directorySize += getdirectorySize(sub.FullName);
+                }
+                catch (UnauthorizedAccessException)
                     { }
             }
             return directorySize;
