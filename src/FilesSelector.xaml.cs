@@ -114,6 +114,9 @@ namespace SimpleCDBurner
         uint flags
         );
 
+        [DllImport("user32")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// USEFILEATTRIBUTES makes the shell choose the icon from the given attributes alone, so
         /// the path does not have to exist.
@@ -129,10 +132,14 @@ namespace SimpleCDBurner
                 attributes |= FILE_ATTRIBUTE_DIRECTORY;
 
             SHFILEINFO info;
-            // The icon handle returned by the shell is never passed to DestroyIcon here, so every
-            // call keeps one handle open.
+            // The bitmap is a copy, so the icon handle returned by the shell is destroyed once it
+            // is made.
             if (0 != SHGetFileInfo(path, attributes, out info, (uint)Marshal.SizeOf(typeof(SHFILEINFO)), flags))
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(info.hIcon, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            {
+                ImageSource icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(info.hIcon, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                DestroyIcon(info.hIcon);
+                return icon;
+            }
 
             return null;
         }
@@ -162,9 +169,9 @@ namespace SimpleCDBurner
         /// <returns>file name without the path</returns>
         private string Parse(string s)
         {
-            // Only a backslash counts as a separator, so a path ending in a separator, like a
-            // drive root, gives an empty name.
-            string[] parse = s.Split('\\');
+            // Only a backslash counts as a separator; a trailing one, as on a drive root, is
+            // dropped so that D:\ gives D:.
+            string[] parse = s.TrimEnd('\\').Split('\\');
             return parse[parse.Length - 1];
         }
 
@@ -301,9 +308,8 @@ namespace SimpleCDBurner
                 }
             }
             
-           // Without the "Size: " prefix that OK adds, the value returned after Cancel has a
-           // different format.
-           Size_Label.Content = getSizeAdapted(getSize());
+           // The same "Size: " prefix as OK adds, so callers get one format.
+           Size_Label.Content = "Size: " + getSizeAdapted(getSize());
 
 
            this.Close();
