@@ -113,7 +113,7 @@ namespace SimpleCDBurner
         {
             worker.DoWork -= doWorkHandler;
             worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
-            worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
+            worker.ProgressChanged -= worker_ProgressChanged;
 
             // MessageBox.Show blocks, so the bar stays full until the message is closed and then
             // resets.
@@ -165,7 +165,7 @@ namespace SimpleCDBurner
                 worker.DoWork += doWorkHandler;
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
                 worker.RunWorkerAsync(DW);
-                worker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
+                worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             }
             else if (disk == null || !disk.support)
                 System.Windows.MessageBox.Show("Device not supported.", "Error Message",
@@ -187,7 +187,7 @@ namespace SimpleCDBurner
         /// <summary>
         /// Raised on the UI thread, so the bar is set directly and spans 0 to 100.
         /// </summary>
-        private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             Write_ProgressBar.Value = e.ProgressPercentage;
         }

@@ -140,7 +140,7 @@ namespace SimpleCDBurner
         {
             worker.DoWork -= doWorkHandler;
             worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
-            worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
+            worker.ProgressChanged -= worker_ProgressChanged;
 
             Write_ProgressBar.Value = 100;
             if (e.Error != null)
@@ -192,7 +192,7 @@ namespace SimpleCDBurner
                 // ProgressChanged is subscribed after the start, so an early progress report may
                 // not reach the bar.
                 worker.RunWorkerAsync(DW);
-                worker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
+                worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             }
             else
             { 
@@ -212,7 +212,7 @@ namespace SimpleCDBurner
 
         }
 
-        void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {   
             Write_ProgressBar.Value = e.ProgressPercentage;  
         }

@@ -94,7 +94,7 @@ namespace SimpleCDBurner
         {
             worker.DoWork -= doWorkHandler;
             worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
-            worker.ProgressChanged -= backgroundWorker1_ProgressChanged;
+            worker.ProgressChanged -= worker_ProgressChanged;
 
             Write_ProgressBar.Value = 100;
             if (e.Error != null)
@@ -133,7 +133,7 @@ namespace SimpleCDBurner
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
                 worker.RunWorkerAsync(DW);
                 // Subscribed after the start, so a very early progress report may be missed.
-                worker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
+                worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             }
             else
             { 
@@ -148,7 +148,7 @@ namespace SimpleCDBurner
 
             }
         }
-        void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             Write_ProgressBar.Value = e.ProgressPercentage;
         }
