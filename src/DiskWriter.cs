@@ -172,10 +172,10 @@ namespace SimpleCDBurner
                         dynamic lastWrittenLba = p.LastWrittenLba;
                         // Sectors written so far in this session, measured from the start address;
                         // for example 5000 of 20000 sectors gives 25 percent.
-                        dynamic num = lastWrittenLba - startLba;
+                        dynamic writtenSectors = lastWrittenLba - startLba;
                         // If the sector count is zero this yields infinity or NaN, and casting
                         // that to int for the progress report gives an undefined value.
-                        progress = ((double)num / sectorCount) * 100;
+                        progress = ((double)writtenSectors / sectorCount) * 100;
                         // The progress setter has already reported this value, so the same
                         // percentage is reported twice.
                         Bworker.ReportProgress((int) progress);

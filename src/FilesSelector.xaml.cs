@@ -47,9 +47,9 @@ namespace SimpleCDBurner
                     LVCList.Add(new LVContainer { Img = GetIcon(f, true, true), Name = Parse(f), FullPath = f, Size = getdirectorySize(f)});
                 else if (File.Exists(f))
                 {
-                    FileInfo length = new FileInfo(f);
+                    FileInfo file = new FileInfo(f);
                     
-                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)length.Length});
+                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)file.Length});
                 }
             }
             Size_Label.Content = getSizeAdapted(getSize());
@@ -156,8 +156,8 @@ namespace SimpleCDBurner
             if (result == true)
             {
 
-                FileInfo length = new FileInfo(dialog.FileName);
-                LVCList.Add(new LVContainer { Img = GetIcon(dialog.FileName, true, false), Name = Parse(dialog.FileName) , FullPath = dialog.FileName, Size = (decimal)length.Length});
+                FileInfo file = new FileInfo(dialog.FileName);
+                LVCList.Add(new LVContainer { Img = GetIcon(dialog.FileName, true, false), Name = Parse(dialog.FileName) , FullPath = dialog.FileName, Size = (decimal)file.Length});
                 Size_Label.Content = getSizeAdapted(getSize());
                                    
             }
@@ -235,14 +235,14 @@ namespace SimpleCDBurner
             
             // Lists the files in this folder; each subfolder is summed in turn below, and one that
             // cannot be read adds nothing.
-            FileInfo[] ss = di.GetFiles();
-            for (int i = 0; i < ss.Length; i++)
+            FileInfo[] files = di.GetFiles();
+            for (int i = 0; i < files.Length; i++)
             {
                 try
                 {
                     // A file removed after the listing throws when its length is read, and is left
                     // out of the total without any notice.
-                    result += ss[i].Length;
+                    result += files[i].Length;
                 }
                 catch
                 {
@@ -302,9 +302,9 @@ namespace SimpleCDBurner
                     LVCList.Add(new LVContainer { Img = GetIcon(f, true, true), Name = Parse(f), FullPath = f, Size = getdirectorySize(f) });
                 else if (File.Exists(f))
                 {
-                    FileInfo length = new FileInfo(f);
+                    FileInfo file = new FileInfo(f);
 
-                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)length.Length });
+                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)file.Length });
                 }
             }
             

@@ -61,10 +61,10 @@ namespace SimpleCDBurner
         }
         private void FilesPath_Button_Click(object sender, RoutedEventArgs e)
         {
-            FilesSelector file = new FilesSelector();
+            FilesSelector selector = new FilesSelector();
             // The selector dialog fills the shared WriteList and returns the text shown as the
             // selection size.
-            Size_Label.Content = file.ShowDialogEx();
+            Size_Label.Content = selector.ShowDialogEx();
         }
 
         /// <summary>

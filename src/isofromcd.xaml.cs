@@ -66,14 +66,14 @@ namespace SimpleCDBurner
         }
         private void ISOPath_Button_Click(object sender, RoutedEventArgs e)
         {
-            SaveFileDialog openFileDialog1 = new SaveFileDialog();
-            openFileDialog1.DefaultExt = ".iso";
-            openFileDialog1.Filter = "File iso (*.iso)|*.iso";
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.DefaultExt = ".iso";
+            saveFileDialog.Filter = "File iso (*.iso)|*.iso";
             // The path is kept only when the dialog is confirmed, so cancelling leaves the
             // previous choice in place.
-            if (openFileDialog1.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
-                ISOPath_FILE = openFileDialog1.FileName;
+                ISOPath_FILE = saveFileDialog.FileName;
                 ISOPath.Content = Parse(ISOPath_FILE);
 
             }

@@ -57,13 +57,13 @@ namespace SimpleCDBurner
         }
         private void ISOPath_Button_Click(object sender, RoutedEventArgs e)
         {
-            SaveFileDialog openFileDialog1 = new SaveFileDialog();
-            openFileDialog1.DefaultExt = ".iso";
-            openFileDialog1.Filter = "File iso (*.iso)|*.iso";
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.DefaultExt = ".iso";
+            saveFileDialog.Filter = "File iso (*.iso)|*.iso";
             // Only a confirmed dialog replaces the stored path.
-            if (openFileDialog1.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
-                ISOPath_FILE = openFileDialog1.FileName;
+                ISOPath_FILE = saveFileDialog.FileName;
                 ISOPath.Content = Parse(ISOPath_FILE);
 
             }
@@ -73,8 +73,8 @@ namespace SimpleCDBurner
         {
             // The selector fills the shared WriteList, which the constructor cleared, and returns
             // the size text shown here.
-            FilesSelector IsoL = new FilesSelector();
-            Size_Label.Content = IsoL.ShowDialogEx();
+            FilesSelector selector = new FilesSelector();
+            Size_Label.Content = selector.ShowDialogEx();
         }
         // Backgorund worker to create new thread for burning
         private void worker_DoWork(ref DiskWriter DW, string mediaName, List<string> Path, string ISOPath)
