@@ -167,15 +167,12 @@ namespace SimpleCDBurner
                         burnStatus = "Verifying the data";
                         break;
                     case (int) IMAPI_FS_BURN_ACTION.IMAPI_FS_BURN_ACTION_WRITING_DATA:
-                        dynamic sectorCount = p.SectorCount;
-                        dynamic startLba = p.StartLba;
-                        dynamic lastWrittenLba = p.LastWrittenLba;
                         // Sectors written so far in this session, measured from the start address;
                         // for example 5000 of 20000 sectors gives 25 percent.
-                        dynamic writtenSectors = lastWrittenLba - startLba;
+                        dynamic writtenSectors = p.LastWrittenLba - p.StartLba;
                         // If the sector count is zero this yields infinity or NaN, and casting
                         // that to int for the progress report gives an undefined value.
-                        progress = ((double)writtenSectors / sectorCount) * 100;
+                        progress = ((double)writtenSectors / p.SectorCount) * 100;
                         // The progress setter has already reported this value, so the same
                         // percentage is reported twice.
                         Bworker.ReportProgress((int) progress);

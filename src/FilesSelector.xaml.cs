@@ -49,7 +49,7 @@ namespace SimpleCDBurner
                 {
                     FileInfo file = new FileInfo(f);
                     
-                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)file.Length});
+                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = file.Length});
                 }
             }
             Size_Label.Content = getSizeAdapted(getSize());
@@ -157,7 +157,7 @@ namespace SimpleCDBurner
             {
 
                 FileInfo file = new FileInfo(dialog.FileName);
-                LVCList.Add(new LVContainer { Img = GetIcon(dialog.FileName, true, false), Name = Parse(dialog.FileName) , FullPath = dialog.FileName, Size = (decimal)file.Length});
+                LVCList.Add(new LVContainer { Img = GetIcon(dialog.FileName, true, false), Name = Parse(dialog.FileName) , FullPath = dialog.FileName, Size = file.Length});
                 Size_Label.Content = getSizeAdapted(getSize());
                                    
             }
@@ -304,7 +304,7 @@ namespace SimpleCDBurner
                 {
                     FileInfo file = new FileInfo(f);
 
-                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = (decimal)file.Length });
+                    LVCList.Add(new LVContainer { Img = GetIcon(f, true, false), Name = Parse(f), FullPath = f, Size = file.Length });
                 }
             }
             
