@@ -231,7 +231,6 @@ namespace SimpleCDBurner
             long result = 0 ;
 
             DirectoryInfo di = new DirectoryInfo(path);
-            di.GetFileSystemInfos();
             
             // Lists the files in this folder; each subfolder is summed in turn below, and one that
             // cannot be read adds nothing.

@@ -76,8 +76,6 @@ namespace SimpleCDBurner
             long directorySize = 0;
             
             DirectoryInfo filedata = new DirectoryInfo(path);
-            // The result of this call is not used; the next line does the listing.
-            filedata.GetFileSystemInfos();
             //Get all the Files inside this Directory; its subfolders are summed below.
             FileInfo[] filePaths = filedata.GetFiles();
             for (int i = 0; i < filePaths.Length; i++)
